@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using UnityEngine;
-using UnityEngine.Networking;
 using Vuplex.WebView;
 
 public class OnlyOfficeHttpRequestNode : MonoBehaviour

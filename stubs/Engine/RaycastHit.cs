@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.RaycastHit.
+namespace UnityEngine
+{
+    public struct RaycastHit
+    {
+        public Collider collider { get; internal set; }
+        public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
+        public float distance { get; internal set; }
+
+        public Transform transform => collider?.transform;
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.WaitForSeconds: a coroutine pause in game time.
+namespace UnityEngine
+{
+    public sealed class WaitForSeconds
+    {
+        internal readonly float seconds;
+
+        public WaitForSeconds(float seconds)
+        {
+            this.seconds = seconds;
+        }
+    }
+}
