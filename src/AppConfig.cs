@@ -1,0 +1,5 @@
+public class AppConfig
+{
+    public string WebSocketServerAddress { get; set; }
+    public string AppstoreApiUrl { get; set; }
+}

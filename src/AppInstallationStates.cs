@@ -1,0 +1,11 @@
+public enum AppInstallationStates
+{
+    Installing,
+    Installed,
+    Updating,
+    Updated,
+    InitializingPortfolio,
+    InitializingWindow,
+    Ready,
+    Failed
+}

@@ -1,0 +1,7 @@
+using System.Text.Json.Serialization;
+
+public class CreateWorkspace
+{
+    [JsonPropertyName("id")]
+    public string Id { get; set; }
+}
