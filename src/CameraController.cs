@@ -498,6 +498,11 @@ public class CameraController : MonoBehaviour
 
     public void TeleportTo(Vector3 position)
     {
+        transform.position = position;
+        rb.position = position;
+        targetPosition = position;
+        panInertia = Vector3.zero;
+        scrollVelocity = Vector2.zero;
     }
 
     /// <summary>

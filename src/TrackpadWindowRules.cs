@@ -7,7 +7,7 @@ using Telemetry;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.Playables;
+using Debug = UnityEngine.Debug;
 
 public class TrackpadWindowRules : MonoBehaviour
 {
@@ -355,15 +355,7 @@ public class TrackpadWindowRules : MonoBehaviour
 
             if (this.gameManager.initHttp.workspaces != null)
             {
-                this.activeWindow.SetWindowSettings(
-                    window: this.activeWindow,
-                    windowWorkspace: this.gameManager.initHttp.workspaces[0].Id,
-                    url: "",
-                    title: "",
-                    isDefaultWindow: null,
-                    displayOrder: "",
-                    isWorkspaceSettings: false
-                );
+                this.activeWindow.SetWindowSettings(this.activeWindow, this.gameManager.initHttp.workspaces[0].Id, "");
                 TracingUtility.AddEvent("window.state.persisted");
 
                 await this.gameManager.persistencyManager.queueHttpController.QueueSaveRequest(this.activeWindow);

@@ -1,0 +1,6 @@
+public enum ZoomState
+{
+    ZoomIn,
+    ZoomOut,
+    ZoomIdle
+}
