@@ -45,6 +45,8 @@ namespace UnityEngine
         private static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
         {
             GameObject copy = new GameObject(source.name);
+            copy.tag = source.tag;
+            copy.layer = source.layer;
             copy.SetActive(source.activeSelf);
             map[source] = copy;
             map[source.transform] = copy.transform;
