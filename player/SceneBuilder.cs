@@ -40,9 +40,10 @@ public static class SceneBuilder
         gameManager.controlHeaderState = managerObject.AddComponent<ControlHeaderState>();
         gameManager.instantiateWindowController = managerObject.AddComponent<InstantiateWindowController>();
         gameManager.workspaceController = managerObject.AddComponent<WorkspaceController>();
+        // The cursor is set by the resizing's Update before the window rules read it.
+        gameManager.windowResizing = managerObject.AddComponent<WindowResizing>();
         gameManager.mouseWindowRules = managerObject.AddComponent<MouseWindowRules>();
         gameManager.trackpadWindowRules = managerObject.AddComponent<TrackpadWindowRules>();
-        gameManager.windowResizing = managerObject.AddComponent<WindowResizing>();
         gameManager.trackpadUtilities = managerObject.AddComponent<TrackpadUtilities>();
         gameManager.cursorController = managerObject.AddComponent<CursorController>();
         gameManager.containerAppsController = managerObject.AddComponent<ContainerAppsController>();
@@ -142,7 +143,7 @@ public static class SceneBuilder
     /// <summary>
     /// A window as the prefabs lay it out: the header with its title and buttons, the header collider,
     /// the body with the web view, the borders, the control strip and the canvas. The body is 16 by 9
-    /// units at scale 1.
+    /// units at scale 1; the header's buttons sit on its top edge, where the top borders follow them.
     /// </summary>
     private static GameObject CreateWindow(string name, string title, Transform parent, Vector3 position)
     {
@@ -160,14 +161,14 @@ public static class SceneBuilder
         entity.headerEntity.headerUi.headerRenderer.material.color = entity.headerEntity.headerUi.inactiveColor;
         entity.headerEntity.title = Create("Title", header.transform, position + new Vector3(-5f, 5f, -0.05f)).AddComponent<TextMeshProUGUI>();
         entity.headerEntity.title.text = title;
-        Create("FullScreenButton", header.transform, position + new Vector3(6f, 5f, -0.05f));
-        Create("MenuButton", header.transform, position + new Vector3(7f, 5f, -0.05f));
+        Create("FullScreenButton", header.transform, position + new Vector3(6f, 5.6f, -0.05f));
+        Create("MenuButton", header.transform, position + new Vector3(7f, 5.6f, -0.05f));
 
         GameObject headerCollider = Create("HeaderCollider", window.transform, position + new Vector3(0f, 5f, -0.1f));
         headerCollider.tag = "Header";
         headerCollider.layer = LayerMask.NameToLayer("Header");
         entity.headerCollider = headerCollider.AddComponent<BoxCollider>();
-        entity.headerCollider.size = new Vector3(16f, 1f, 0.05f);
+        entity.headerCollider.size = new Vector3(16f, 0.8f, 0.05f);
 
         entity.bodyPanel = Create("Body", window.transform, position);
         GameObject webview = Create("Webview", entity.bodyPanel.transform, position + new Vector3(0f, 0f, -0.1f));
@@ -187,12 +188,12 @@ public static class SceneBuilder
         GameObject borders = Create("Borders", window.transform, position);
         entity.borders = new[]
         {
-            CreateBorder("Top", borders, position, 0f, 4.5f, 16f, 0.6f),
+            CreateBorder("Top", borders, position, 0f, 5.6f, 16f, 0.4f),
             CreateBorder("Bottom", borders, position, 0f, -4.5f, 16f, 0.6f),
             CreateBorder("Left", borders, position, -8f, 0f, 0.6f, 9f),
             CreateBorder("Right", borders, position, 8f, 0f, 0.6f, 9f),
-            CreateBorder("TopLeft", borders, position, -8f, 4.5f, 0.8f, 0.8f),
-            CreateBorder("TopRight", borders, position, 8f, 4.5f, 0.8f, 0.8f),
+            CreateBorder("TopLeft", borders, position, -8f, 5.6f, 0.8f, 0.4f),
+            CreateBorder("TopRight", borders, position, 8f, 5.6f, 0.8f, 0.4f),
             CreateBorder("BottomLeft", borders, position, -8f, -4.5f, 0.8f, 0.8f),
             CreateBorder("BottomRight", borders, position, 8f, -4.5f, 0.8f, 0.8f),
         };

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
-using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -60,6 +59,15 @@ public sealed class Session : IDisposable
             Commands.Execute(line, TextWriter.Null);
             EngineLoop.Frame();
         }
+    }
+
+    /// <summary>
+    /// The `mouse` command that puts the pointer over a point of the world.
+    /// </summary>
+    public string MouseAt(Vector3 world)
+    {
+        Vector3 viewport = Game.cameraController.mainCamera.WorldToViewportPoint(world);
+        return $"mouse {viewport.x * 1920f:0.#} {viewport.y * 1080f:0.#}";
     }
 
     public string Scene()

@@ -130,7 +130,7 @@ public class StartUpTests
         Assert.Equal(before, session.Scene());
     }
 
-    private static WindowEntity OpenPortfolio(Session session)
+    internal static WindowEntity OpenPortfolio(Session session)
     {
         session.StartedUp();
         session.Run("press Portfolio");

@@ -40,11 +40,5 @@ namespace UnityEngine
                 (local.y / (local.z * TanHalf) + 1f) * 0.5f,
                 local.z);
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 viewport = WorldToViewportPoint(position);
-            return new Vector3(viewport.x * Display.main.systemWidth, viewport.y * Display.main.systemHeight, viewport.z);
-        }
     }
 }
