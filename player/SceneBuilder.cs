@@ -32,7 +32,7 @@ public static class SceneBuilder
         cameraController.isMouseScroll = mouse;
 
         GameObject mainWorkspace = CreateWorkspace("MainWorkspace", Vector3.zero, 0f);
-        GameObject portalWorkspace = CreateWorkspace("PortalWorkspace", new Vector3(2000f, 15f, 0f), -15f);
+        GameObject portalWorkspace = CreateWorkspace("PortalWorkspace", new Vector3(2000f, 15f, 0f), -20f);
 
         GameObject managerObject = Create("GameManager", null, Vector3.zero);
         managerObject.tag = "GameManager";
@@ -128,7 +128,7 @@ public static class SceneBuilder
 
     private static GameObject CreateTrigger(string name, Transform parent, Vector3 position, float facing, PortalEntity portalEntity, Transform receiver)
     {
-        GameObject trigger = Create(name, parent, position, new Vector3(8f, 1f, 8f));
+        GameObject trigger = Create(name, parent, position, new Vector3(8f, 6f, 8f));
         trigger.transform.rotation = Quaternion.Euler(facing, 0f, 0f);
         trigger.layer = LayerMask.NameToLayer("Ignore Raycast");
         trigger.AddComponent<BoxCollider>().isTrigger = true;

@@ -20,10 +20,5 @@ namespace UnityEngine
         {
             SetFloat(Shader.PropertyToID(propertyName), value);
         }
-
-        public float GetFloat(int nameID)
-        {
-            return floats.TryGetValue(nameID, out float value) ? value : 0f;
-        }
     }
 }
