@@ -18,10 +18,5 @@ namespace UnityEngine
         {
             get { return new Bounds(transform.position, Vector3.zero); }
         }
-
-        public Rigidbody attachedRigidbody
-        {
-            get { return GetComponent<Rigidbody>(); }
-        }
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; private set; }
 
-        public GameObject currentSelectedGameObject { get; private set; }
-
         private void OnEnable()
         {
             current = this;
@@ -14,7 +12,6 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected)
         {
-            currentSelectedGameObject = selected;
         }
     }
 }

@@ -10,11 +10,6 @@ namespace UnityEngine
             return System.Array.IndexOf(layers, layerName);
         }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < layers.Length ? layers[layer] : "";
-        }
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

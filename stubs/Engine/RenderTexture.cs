@@ -3,19 +3,14 @@ namespace UnityEngine
 {
     public class RenderTexture : Texture
     {
-        public int depth;
-        public bool released;
-
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
         }
 
         public void Release()
         {
-            released = true;
         }
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool useGravity = true;
-        public bool isKinematic;
         public bool freezeRotation;
         public CollisionDetectionMode collisionDetectionMode;
         public RigidbodyInterpolation interpolation;

@@ -114,18 +114,6 @@ namespace UnityEngine
             return children[index];
         }
 
-        public Transform Find(string childName)
-        {
-            foreach (Transform child in children)
-            {
-                if (child.gameObject.name == childName)
-                {
-                    return child;
-                }
-            }
-            return null;
-        }
-
         public IEnumerator GetEnumerator()
         {
             return new List<Transform>(children).GetEnumerator();

@@ -6,9 +6,6 @@ using System.Text.Json.Nodes;
 
 public static class Backend
 {
-    const int MessageLimit = 64 * 1024;
-    static readonly JsonDocumentOptions Strict = new() { AllowDuplicateProperties = false };
-
     public static WebApplication Build(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions
@@ -35,7 +32,7 @@ public static class Backend
             JsonNode request;
             try
             {
-                request = await JsonNode.ParseAsync(context.Request.Body, documentOptions: Strict);
+                request = await JsonNode.ParseAsync(context.Request.Body);
             }
             catch (JsonException)
             {
@@ -86,37 +83,25 @@ public static class Backend
         }
 
         using WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
-        using var cancel = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, stopping);
         var subscriber = new Subscriber(socket);
         var buffer = new byte[4096];
-        var message = new MemoryStream();
         try
         {
             while (true)
             {
-                WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, cancel.Token);
-                if (result.MessageType == WebSocketMessageType.Close || message.Length + result.Count > MessageLimit)
+                WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, stopping);
+                if (result.MessageType == WebSocketMessageType.Close)
                 {
                     break;
                 }
-
-                message.Write(buffer, 0, result.Count);
-                if (result.EndOfMessage)
+                if (IsSubscribe(buffer.AsSpan(0, result.Count).ToArray()))
                 {
-                    if (IsSubscribe(message.ToArray()))
-                    {
-                        state.Subscribe(subscriber);
-                    }
-                    message.SetLength(0);
+                    state.Subscribe(subscriber);
                 }
             }
-
-            state.Drop(subscriber);
-            await subscriber.CloseAsync();
         }
         catch (Exception)
         {
-            subscriber.Abort();
         }
         finally
         {

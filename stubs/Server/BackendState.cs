@@ -254,7 +254,6 @@ public class BackendState
                 return true;
             }
             Drop(subscriber);
-            subscriber.Abort();
             return false;
         }));
         return sent.Count(s => s);

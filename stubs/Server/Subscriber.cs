@@ -3,8 +3,6 @@ using System.Net.WebSockets;
 
 public class Subscriber
 {
-    static readonly TimeSpan SendTimeout = TimeSpan.FromSeconds(5);
-
     readonly WebSocket socket;
     readonly SemaphoreSlim sending = new(1, 1);
 
@@ -21,8 +19,7 @@ public class Subscriber
         await sending.WaitAsync();
         try
         {
-            using var timeout = new CancellationTokenSource(SendTimeout);
-            await socket.SendAsync(notice, WebSocketMessageType.Text, true, timeout.Token);
+            await socket.SendAsync(notice, WebSocketMessageType.Text, true, CancellationToken.None);
             return true;
         }
         catch (Exception)
@@ -33,28 +30,5 @@ public class Subscriber
         {
             sending.Release();
         }
-    }
-
-    public async Task CloseAsync()
-    {
-        await sending.WaitAsync();
-        try
-        {
-            using var timeout = new CancellationTokenSource(SendTimeout);
-            await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, timeout.Token);
-        }
-        catch (Exception)
-        {
-            socket.Abort();
-        }
-        finally
-        {
-            sending.Release();
-        }
-    }
-
-    public void Abort()
-    {
-        socket.Abort();
     }
 }

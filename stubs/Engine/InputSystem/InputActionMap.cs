@@ -21,11 +21,6 @@ namespace UnityEngine.InputSystem
             return action;
         }
 
-        public InputAction FindAction(string actionName)
-        {
-            return actions.Find(action => action.name == actionName);
-        }
-
         public void Enable()
         {
             actions.ForEach(action => action.Enable());
