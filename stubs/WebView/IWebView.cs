@@ -1,6 +1,5 @@
 /*
- * Stand-in for the Vuplex.WebView plugin's IWebView: the members the project uses, plus
- * LastScript, the last script it was asked to run.
+ * Stand-in for the Vuplex.WebView plugin's IWebView: the members the project uses.
  */
 using System;
 using System.Threading.Tasks;
@@ -12,7 +11,6 @@ namespace Vuplex.WebView
     {
         string Url { get; }
         Vector2Int Size { get; }
-        string LastScript { get; }
 
         event EventHandler<UrlChangedEventArgs> UrlChanged;
         event EventHandler<ProgressChangedEventArgs> LoadProgressChanged;

@@ -1,5 +1,5 @@
 /*
- * Stand-in for a Vuplex web view: it keeps the address, size and last script. A load finishes at
+ * Stand-in for a Vuplex web view: it keeps the address and size. A load finishes at
  * once, and since no page runs, no script result or console message ever comes back.
  */
 using System;
@@ -12,7 +12,6 @@ namespace Vuplex.WebView
     {
         public string Url { get; private set; } = "";
         public Vector2Int Size { get; private set; } = new Vector2Int(1920, 1080);
-        public string LastScript { get; private set; }
 
         public event EventHandler<UrlChangedEventArgs> UrlChanged;
         public event EventHandler<ProgressChangedEventArgs> LoadProgressChanged;
@@ -34,7 +33,6 @@ namespace Vuplex.WebView
 
         public Task<string> ExecuteJavaScript(string script)
         {
-            LastScript = script;
             return Task.FromResult<string>(null);
         }
     }
