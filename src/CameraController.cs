@@ -248,7 +248,7 @@ public class CameraController : MonoBehaviour
                         SetZoomState(scroll.y * -1f);
 
                         // Add zoom through walls
-                        if (lastZoom < 0f && !playerCollider.enabled)
+                        if (scroll.y < 0f && !playerCollider.enabled)
                         {
                             playerCollider.enabled = true;
                         }

@@ -27,8 +27,20 @@ public class ControlHeaderState : MonoBehaviour
         {
             ControlWindow controlWindow = hit.collider.GetComponent<ControlWindow>();
 
-            if (currentWindowEntity != controlWindow.windowEntity)
+            if (controlWindow != null && currentWindowEntity != controlWindow.windowEntity)
             {
+                if (currentWindowEntity != null)
+                {
+                    if (currentWindowEntity == gameManager.trackpadWindowRules.activeWindow || currentWindowEntity == gameManager.mouseWindowRules.activeWindow)
+                    {
+                        currentWindowEntity.controlWindow.controlWindowUi.SetSelectedButtons();
+                    }
+                    else
+                    {
+                        currentWindowEntity.controlWindow.controlWindowUi.SetDefaultButtons();
+                    }
+                }
+
                 currentWindowEntity = controlWindow.windowEntity;
             }
 

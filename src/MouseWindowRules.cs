@@ -124,7 +124,7 @@ public class MouseWindowRules : MonoBehaviour
                 }
 
                 activeWindow.rb.transform.position = cameraController.GetFloorClamp(activeWindow.rb.position, activeWindow.targetPosition);
-                activeWindow.transform.position = cameraController.GetFloorClamp(transform.position, activeWindow.targetPosition);
+                activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.transform.position, activeWindow.targetPosition);
             }
         }
 
@@ -132,10 +132,10 @@ public class MouseWindowRules : MonoBehaviour
         {
             Vector3 smoothed = Vector3.Lerp(activeWindow.rb.position, activeWindow.targetPosition, 1f - Mathf.Exp(-cameraController.scrollDecay * Time.fixedDeltaTime));
             activeWindow.rb.MovePosition(cameraController.GetFloorClamp(activeWindow.rb.position, smoothed));
-            activeWindow.transform.position = cameraController.GetFloorClamp(transform.position, smoothed);
+            activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.transform.position, smoothed);
         }
 
-        if (Mouse.current.leftButton.wasReleasedThisFrame && isDragging && activeWindow != null)
+        if (!Mouse.current.leftButton.IsPressed() && isDragging && activeWindow != null)
         {
             isDragging = false;
 
@@ -304,7 +304,7 @@ public class MouseWindowRules : MonoBehaviour
             {
                 // Save window state
                 activeWindow.SetWindowSettings(activeWindow,
-                    gameManager.initHttp.workspaces[0].Id, "");
+                    activeWindow.windowSettings.workspaceId, "", "", activeWindow.webviewController.contentResolution);
                 Telemetry.TracingUtility.AddEvent("window.state.persisted");
 
                 await gameManager.persistencyManager.queueHttpController

@@ -196,7 +196,7 @@ public class TrackpadWindowRules : MonoBehaviour
             var smoothPosition = Vector3.Lerp(activeWindow.rb.position, activeWindow.targetPosition, 1f - Mathf.Exp(-cameraController.scrollDecay * Time.fixedDeltaTime));
 
             activeWindow.rb.MovePosition(cameraController.GetFloorClamp(activeWindow.rb.position, smoothPosition));
-            activeWindow.transform.position = cameraController.GetFloorClamp(transform.position, smoothPosition);
+            activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.transform.position, smoothPosition);
         }
     }
 
@@ -355,7 +355,7 @@ public class TrackpadWindowRules : MonoBehaviour
 
             if (this.gameManager.initHttp.workspaces != null)
             {
-                this.activeWindow.SetWindowSettings(this.activeWindow, this.gameManager.initHttp.workspaces[0].Id, "");
+                this.activeWindow.SetWindowSettings(this.activeWindow, this.activeWindow.windowSettings.workspaceId, "", "", this.activeWindow.webviewController.contentResolution);
                 TracingUtility.AddEvent("window.state.persisted");
 
                 await this.gameManager.persistencyManager.queueHttpController.QueueSaveRequest(this.activeWindow);

@@ -42,7 +42,7 @@ public class WebviewController : MonoBehaviour
                     // Set the window settings
                     if (windowEntity.gameManager.initHttp.workspaces != null)
                     {
-                        windowEntity.SetWindowSettings(windowEntity, windowEntity.gameManager.initHttp.workspaces[0].Id, "", "", null, eventArgs.Url);
+                        windowEntity.SetWindowSettings(windowEntity, windowEntity.windowSettings.workspaceId, "", "", contentResolution, eventArgs.Url);
 
                         // Save the window data
                         await windowEntity.gameManager.persistencyManager.queueHttpController.QueueSaveRequest(windowEntity);

@@ -149,28 +149,31 @@ public class WindowResizing : MonoBehaviour
             // Check if the left mouse button was released
             if (UnityEngine.InputSystem.Mouse.current.leftButton.wasReleasedThisFrame)
             {
-                if (windowEntity != null && isResizing)
+                WindowEntity resizedWindow = isResizing ? windowEntity : null;
+
+                // Reset the state before the save is awaited, so that the window stops following
+                // the pointer and a drag started meanwhile goes on.
+                isResizing = false;
+
+                if (resizedWindow != null)
                 {
-                    windowEntity.targetPosition = windowEntity.transform.position;
+                    resizedWindow.targetPosition = resizedWindow.transform.position;
 
                     // Set the window settings
                     if (gameManager.initHttp.workspaces != null)
                     {
-                        // Settings are tied to the first loaded workspace; with no workspaces
-                        // loaded nothing is saved, but the page resolution is still updated.
-                        windowEntity.SetWindowSettings(windowEntity, gameManager.initHttp.workspaces[0].Id, "", "", null, "");
+                        // Settings keep the window's own workspace; with no workspaces loaded
+                        // nothing is saved, but the page resolution is still updated.
+                        resizedWindow.SetWindowSettings(resizedWindow, resizedWindow.windowSettings.workspaceId, "", "", resizedWindow.webviewController.contentResolution, "");
 
                         // Save the window data
-                        await gameManager.persistencyManager.queueHttpController.QueueSaveRequest(windowEntity);
+                        await gameManager.persistencyManager.queueHttpController.QueueSaveRequest(resizedWindow);
                     }
 
                     // Runs once per drag, after the awaited save, so the page is resized to the
                     // final scale rather than on every frame.
-                    ResizeContentResolution(windowEntity);
+                    ResizeContentResolution(resizedWindow);
                 }
-
-                // Reset the state
-                isResizing = false;
             }
 
             // Resize the window if resizing

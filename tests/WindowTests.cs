@@ -87,6 +87,19 @@ public class WindowTests
         session.Run("mouse 10 10", "wait 0.1");
         Assert.Equal(ControlWindowState.Default, strip.controlWindowState);
         Assert.False(strip.hoverButtons.activeSelf);
+
+        session.Game.instantiateWindowController.InstantiateApp("", "", "Other", "", new Vector3(20f, 15f, 30f));
+        ControlWindowUi other = GameObject.Find("Other").GetComponent<WindowEntity>().controlWindow.controlWindowUi;
+        session.Run(session.MouseAt(strip.transform.position), session.MouseAt(other.transform.position), "wait 0.1");
+        Assert.Equal(ControlWindowState.Default, strip.controlWindowState);
+        Assert.Equal(ControlWindowState.Hovered, other.controlWindowState);
+
+        GameObject plain = new GameObject("Plain");
+        plain.layer = LayerMask.NameToLayer("ControlWindow");
+        plain.AddComponent<BoxCollider>();
+        plain.transform.position = new Vector3(-20f, 9.6f, 29.9f);
+        session.Run(session.MouseAt(plain.transform.position), "wait 0.1");
+        Assert.DoesNotContain("NullReferenceException", session.Log);
     }
 
     [Fact]
@@ -150,7 +163,7 @@ public class WindowTests
         session.Run("down left", "mouse 1300 540", "mouse 1500 540", "wait 0.2");
         Assert.InRange(portfolio.transform.localScale.x, 1.5f, 3f);
         Assert.Equal(1.5f, portfolio.transform.localScale.y);
-        session.Run("mouse 900 540", "mouse 600 540", "wait 0.2", "up left", "wait 0.5");
+        session.Run("mouse 900 540", "mouse 600 540", "wait 0.2", "up left", "mouse 1500 540", "wait 0.5");
         Assert.Equal(1.5f, portfolio.transform.localScale.x, 3);
         Transform lastButton = portfolio.headerEntity.transform.GetChild(portfolio.headerEntity.transform.childCount - 1);
         Assert.Equal(lastButton.position.y, portfolio.borders[0].transform.position.y, 3);
