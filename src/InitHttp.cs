@@ -220,7 +220,7 @@ public class InitHttp : MonoBehaviour
                                 {
                                     currentApp = appName;
 
-                                    if (appItem.GetProperty("identifier").GetString() != "portfolio")
+                                    if (appItem.GetProperty("identifier").GetString() == "portfolio")
                                     {
                                         portfolioId = appId;
                                     }
@@ -365,13 +365,14 @@ public class InitHttp : MonoBehaviour
                                 string appId = appItem.GetProperty("id").GetString();
                                 string appName = appItem.GetProperty("name").GetString();
 
-                                if (appItem.GetProperty("identifier").GetString() != "portfolio")
+                                if (appItem.GetProperty("identifier").GetString() == "portfolio")
                                 {
                                     portfolioId = appId;
                                 }
 
                                 if (appItem_container.GetBoolean() && appName.Contains("Portfolio"))
                                 {
+                                    containerApps++;
                                     currentApp = appName;
 
                                     UpdateAppPayload updateAppPayload = new()

@@ -22,7 +22,7 @@ public class QueueHttpController : MonoBehaviour
         {
             _requestQueue.Enqueue(() =>
             {
-                return persistencyManager.saveWindowController.UpdateApp(windowEntity, isInstantiated, initHttp.workspaces[0].Id, isDeleted, forceWorkspaceId);
+                return persistencyManager.saveWindowController.UpdateApp(windowEntity, isInstantiated, string.IsNullOrEmpty(workspaceId) ? initHttp.workspaces[0].Id : workspaceId, isDeleted, forceWorkspaceId);
 
             });
         }
@@ -68,7 +68,14 @@ public class QueueHttpController : MonoBehaviour
         while (_requestQueue.Count > 0)
         {
             var task = _requestQueue.Dequeue();
-            await task();
+            try
+            {
+                await task();
+            }
+            catch (System.Exception ex)
+            {
+                Debug.LogError($"Queued request failed: {ex.Message}");
+            }
         }
 
         _isProcessing = false;

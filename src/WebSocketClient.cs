@@ -167,10 +167,18 @@ public class WebSocketClient : MonoBehaviour
             try
             {
                 WebSocketReceiveResult result = await _client.ReceiveAsync(buffer, _cts.Token);
+                List<byte> received = new List<byte>(buffer.Array.Take(result.Count));
+
+                // A message longer than the buffer comes in several parts
+                while (!result.EndOfMessage)
+                {
+                    result = await _client.ReceiveAsync(buffer, _cts.Token);
+                    received.AddRange(buffer.Array.Take(result.Count));
+                }
 
                 if (result.MessageType == WebSocketMessageType.Text)
                 {
-                    string message = Encoding.UTF8.GetString(buffer.Array, 0, result.Count);
+                    string message = Encoding.UTF8.GetString(received.ToArray());
                     try
                     {
                         Debug.Log($"Received message: {message}");
@@ -204,8 +212,8 @@ public class WebSocketClient : MonoBehaviour
             catch (WebSocketException wsEx)
             {
                 Debug.LogError($"WebSocket error: {wsEx.Message}");
-                // Attempt to reconnect if auto-reconnect is enabled
-                if (_autoReconnect && _serverUri != null)
+                // Attempt to reconnect if auto-reconnect is enabled and the connection wasn't closed by Disconnect
+                if (_autoReconnect && _serverUri != null && !_cts.IsCancellationRequested)
                 {
                     await ConnectAsync(_serverUri.ToString());
                 }
@@ -214,8 +222,8 @@ public class WebSocketClient : MonoBehaviour
             catch (Exception ex)
             {
                 Debug.LogError($"Unexpected error in WebSocket receive loop: {ex.Message}");
-                // Attempt to reconnect if auto-reconnect is enabled
-                if (_autoReconnect && _serverUri != null)
+                // Attempt to reconnect if auto-reconnect is enabled and the connection wasn't closed by Disconnect
+                if (_autoReconnect && _serverUri != null && !_cts.IsCancellationRequested)
                 {
                     await ConnectAsync(_serverUri.ToString());
                 }
@@ -249,7 +257,7 @@ public class WebSocketClient : MonoBehaviour
             
             AppInstallationStates appInstallationStates = gameManager.splashScreenController.appInstallationStates;
             gameManager.splashScreenController.UpdateLoadingText(string.Format("{0} {1}", appInstallationStates, response.Params.Result.AppName.UppercaseFirst()));
-            gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion.Replace("v.", "Version ") ?? "");
+            gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion?.Replace("v.", "Version ") ?? "");
             gameManager.splashScreenController.UpdateProgress(response.Params.Result.Percentage);
 
             //New installation

@@ -142,7 +142,7 @@ public class App
 	public string Status { get; set; }
 
 	[JsonPropertyName("window_position")]
-	public int[] WindowPosition { get; set; }
+	public float[] WindowPosition { get; set; }
 
 	[JsonPropertyName("settings")]
 	public JsonElement? Settings { get; set; }

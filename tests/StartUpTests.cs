@@ -2,6 +2,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -33,6 +35,15 @@ public class StartUpTests
         JsonElement workspace = session.Workspace();
         Assert.Equal("[{\"invert_xyz\":[false,false,false],\"sensitivity\":[50,50,50]}]", workspace.GetProperty("settings").GetRawText());
         Assert.Equal("tutorialguid", workspace.GetProperty("windows")[0].GetProperty("id").GetString());
+        Assert.Equal(Session.PortfolioId, session.Game.initHttp.portfolioId);
+
+        WebSocketClient client = session.Game.initHttp._webSocketClient;
+        client.HandleDownloadProgress(JsonSerializer.Deserialize<JsonRpcWebsocketResponse>("{\"method\":\"download_progress\",\"params\":{\"result\":{\"app_name\":\"notes\",\"percentage\":40,\"status\":\"InProgress\"}}}"));
+        Assert.Equal("40%", splash.progressText.text);
+        int connects = Regex.Matches(session.Log, "WebSocket connected successfully").Count;
+        client.Disconnect();
+        session.Run("wait 1");
+        Assert.Equal(connects, Regex.Matches(session.Log, "WebSocket connected successfully").Count);
     }
 
     [Fact]
@@ -42,10 +53,13 @@ public class StartUpTests
         session.Run("wait 4");
         Assert.Contains("Retrying in", session.Log);
         Assert.Equal(default, session.Game.initHttp.appInstallationStates);
+        Task failed = session.Game.persistencyManager.queueHttpController.QueueGetWorkspaceRequest();
+        session.Until(() => failed.IsCompleted);
 
         session.StartBackend();
         session.StartedUp();
         Assert.NotNull(session.Game.initHttp.workspaces);
+        OpenPortfolio(session);
     }
 
     [Fact]
@@ -62,6 +76,7 @@ public class StartUpTests
         session.Until(() => session.PortfolioEntries()[0].GetProperty("props").GetProperty("windows").GetArrayLength() == 1);
         JsonElement workspace = session.Workspace();
         session.Call("app_update_workspace", new { workspace = new { id = workspace.GetProperty("id").GetString(), settings = new[] { new { invert_xyz = new[] { true, false, false }, sensitivity = new[] { 25f, 75f, 50f } } } } });
+        session.Call("app_update_state", new { app = new { id = Session.PortfolioId, workspace_id = workspace.GetProperty("id").GetString(), window_position = new[] { 0.5f, 15f, 30f } } });
 
         session.Restart();
         session.StartedUp();
@@ -87,7 +102,7 @@ public class StartUpTests
         session.Until(() => Windows(session).Any(w => w.isActionWindow));
         session.Run("wait 3");
         Relay(session, "Chart", "OPEN", true);
-        Relay(session, "Table", "OPEN", true);
+        Relay(session, "Table", "OPEN", true, "http://127.0.0.1:5290/table?" + new string('q', 1200));
         session.Until(() => Windows(session).Count(w => w.isActionWindow) == 2);
         session.Run("wait 1");
         Assert.Equal(2, Windows(session).Count(w => w.isActionWindow));
@@ -116,6 +131,12 @@ public class StartUpTests
         WindowEntity portfolio = OpenPortfolio(session);
         portfolio.webviewController.webViewPrefab.WebView.LoadUrl("http://127.0.0.1:5290/apps/portfolio/search");
         session.Until(() => session.PortfolioEntries()[0].GetProperty("props").GetProperty("url").GetString().EndsWith("/search"));
+
+        Relay(session, "Chart", "OPEN", true, contentResolution: new[] { 2560, 1440 });
+        session.Until(() => Windows(session).Any(w => w.isActionWindow && w.webviewController.contentResolution.Length == 2));
+        WindowEntity chart = Windows(session).Single(w => w.isActionWindow);
+        chart.webviewController.webViewPrefab.WebView.LoadUrl("http://127.0.0.1:5290/Chart/week");
+        Assert.Equal(new[] { 2560, 1440 }, chart.windowSettings.contentResolution);
     }
 
     [Fact]
@@ -146,8 +167,8 @@ public class StartUpTests
             .Where(window => window != null && window.gameObject.activeSelf && !window.name.Contains("Tutorial")).ToArray();
     }
 
-    internal static void Relay(Session session, string title, string action, bool active)
+    internal static void Relay(Session session, string title, string action, bool active, string url = null, int[] contentResolution = null)
     {
-        session.Call("portfolio_action", new { title, action, id = "ws-" + title, active, coordinates = new[] { 2f, 1f, 0f }, size = new[] { 1f, 1f, 1f }, content_resolution = new[] { 1920, 1080 }, type = "web", url = "http://127.0.0.1:5290/" + title });
+        session.Call("portfolio_action", new { title, action, id = "ws-" + title, active, coordinates = new[] { 2f, 1f, 0f }, size = new[] { 1f, 1f, 1f }, content_resolution = contentResolution ?? new[] { 1920, 1080 }, type = "web", url = url ?? "http://127.0.0.1:5290/" + title });
     }
 }

@@ -8,8 +8,6 @@ public class BackendState
 {
     public static readonly JsonSerializerOptions Json = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-    // The client reads each notice into a 1024-byte buffer.
-    const int NoticeLimit = 1024;
     const long TotalSize = 48_000_000;
 
     readonly object gate = new();
@@ -182,15 +180,6 @@ public class BackendState
             throw new RpcException(-32602, "params must be an object");
         }
 
-        int widest;
-        lock (gate)
-        {
-            widest = Math.Max(lastSubscription, 1);
-        }
-        if (Notice("portfolio_action", widest, args).Length >= NoticeLimit)
-        {
-            throw new RpcException(-32602, "notice too large");
-        }
         return new JsonObject { ["delivered"] = await Notify("portfolio_action", args) };
     }
 
@@ -245,10 +234,6 @@ public class BackendState
         bool[] sent = await Task.WhenAll(targets.Select(async subscriber =>
         {
             byte[] notice = Notice(method, subscriber.Number, result);
-            if (notice.Length >= NoticeLimit)
-            {
-                return false;
-            }
             if (await subscriber.SendAsync(notice))
             {
                 return true;
@@ -285,7 +270,6 @@ public class BackendState
         return value?.GetValueKind() == JsonValueKind.String ? value.GetValue<string>() : throw new RpcException(-32602, $"\"{name}\" must be a string");
     }
 
-    // The client reads window_position as whole numbers.
     static JsonArray WindowPosition(JsonNode value)
     {
         if (value == null)
@@ -296,7 +280,7 @@ public class BackendState
         {
             throw new RpcException(-32602, "window_position must be numbers");
         }
-        return new JsonArray(list.Select(n => (JsonNode)(int)Math.Round(n.GetValue<double>())).ToArray());
+        return (JsonArray)list.DeepClone();
     }
 
     JsonObject FindApp(string id)
