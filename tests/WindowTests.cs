@@ -132,7 +132,7 @@ public class WindowTests
         session.Run("scroll 120", "wait 0.5");
         Assert.True(portfolio.transform.position.z < z - 1f, "the wheel moves the window");
         session.Run("mouse 5 5", "down left", "up left", "wait 0.5");
-        Assert.False(session.Game.mouseWindowRules.isDoubleClick);
+        Assert.False(session.Game.mouseWindowRules.isDoubleClick, session.Log);
         session.Until(() => session.PortfolioEntries()[0].GetProperty("props").GetProperty("position")[2].GetSingle() < z - 1f);
     }
 
