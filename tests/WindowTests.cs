@@ -12,15 +12,15 @@ public class WindowTests
     {
         using Session session = new Session(mouse: true, withBackend: false);
         Transform rig = session.Game.cameraController.transform;
-        float dragged = Drag(session, 1400);
-        Assert.Equal(-4.4f, dragged, 1);
-        float released = rig.position.x;
+        (float start, float released) = Drag(session, 1400);
+        Assert.Equal(-4.4f, released - start, 1);
         session.Run("wait 0.5");
         Assert.True(rig.position.x < released - 0.5f, "inertia after release");
 
         session.Game.homebarController.sensitivityController.invertXYZ = Tuple.Create(true, false, false);
         session.Game.homebarController.sensitivityController.sensitivity = Tuple.Create(25f, 50f, 50f);
-        Assert.Equal(2.2f, Drag(session, 1400), 1);
+        (start, released) = Drag(session, 1400);
+        Assert.Equal(2.2f, released - start, 1);
 
         session.Run("mouse 960 540", "down right");
         for (int y = 560; y <= 1060; y += 50)
@@ -39,9 +39,9 @@ public class WindowTests
     }
 
     /// <summary>
-    /// A right-button drag from the middle of the screen to x; how far the rig went by the release.
+    /// A right-button drag from the middle of the screen to x; where the rig was when it started and just before the release.
     /// </summary>
-    private static float Drag(Session session, int x)
+    private static (float start, float end) Drag(Session session, int x)
     {
         Transform rig = session.Game.cameraController.transform;
         session.Run("mouse 960 540", "down right", "wait 0.1");
@@ -50,8 +50,10 @@ public class WindowTests
         {
             session.Run($"mouse {step} 540");
         }
-        session.Run("wait 0.1", "up right");
-        return rig.position.x - start;
+        session.Run("wait 0.1");
+        float end = rig.position.x;
+        session.Run("up right");
+        return (start, end);
     }
 
     [Fact]
@@ -121,8 +123,8 @@ public class WindowTests
         session.Run("wait 0.5", "up left");
         Assert.True(portfolio.transform.position.x > 15f, "the window follows the pointer: " + portfolio.transform.position);
         Assert.True(session.Game.cameraController.transform.position.x > 0.5f, "the camera follows near the edge");
-        session.Run("key Escape", "wait 0.5");
-        Assert.Null(session.Game.mouseWindowRules.activeWindow);
+        session.Run("key Escape");
+        session.Until(() => session.Game.mouseWindowRules.activeWindow == null);
         Assert.Equal(header.inactiveColor.ToString(), header.headerRenderer.material.color.ToString());
         session.Until(() => session.PortfolioEntries()[0].GetProperty("props").GetProperty("position")[0].GetSingle() > 15f);
 
@@ -131,8 +133,8 @@ public class WindowTests
         float z = portfolio.transform.position.z;
         session.Run("scroll 120", "wait 0.5");
         Assert.True(portfolio.transform.position.z < z - 1f, "the wheel moves the window");
-        session.Run("mouse 5 5", "down left", "up left", "wait 0.5");
-        Assert.False(session.Game.mouseWindowRules.isDoubleClick, session.Log);
+        session.Run("mouse 5 5", "down left", "up left");
+        session.Until(() => !session.Game.mouseWindowRules.isDoubleClick);
         session.Until(() => session.PortfolioEntries()[0].GetProperty("props").GetProperty("position")[2].GetSingle() < z - 1f);
     }
 
@@ -148,8 +150,8 @@ public class WindowTests
         session.Run("zoom 0.05", "wait 1");
         Assert.Equal(27.5f, portfolio.transform.position.z, 1);
         Assert.Equal(new Vector3(0f, 15f, 0f), session.Game.cameraController.transform.position);
-        session.Run("zoom 0", "key Escape", "wait 0.5");
-        Assert.Null(session.Game.trackpadWindowRules.activeWindow);
+        session.Run("zoom 0", "key Escape");
+        session.Until(() => session.Game.trackpadWindowRules.activeWindow == null);
         session.Until(() => session.PortfolioEntries()[0].GetProperty("props").GetProperty("position")[0].GetSingle() > 2f);
     }
 
