@@ -47,8 +47,6 @@ public class TrackpadWindowRules : MonoBehaviour
         {
             ray = cameraController.mainCamera.ScreenPointToRay(Input.mousePosition);
 
-            // [TELEMETRY]: TRACE
-            // [NOTE]: Window Activation
             if (Mouse.current.leftButton.wasPressedThisFrame && cameraController.inputState == InputState.Trackpad &&
                 gameManager.cursorController.isDefaultCursor)
             {
@@ -66,14 +64,10 @@ public class TrackpadWindowRules : MonoBehaviour
                         }
                     );
                 }
-                // [TELEMETRY]: SPAN.EVENT
-                // [NOTE]: TrackpadWindowRules.SetActiveWindow(RaycastHit hit);
             }
 
             if (this.activeWindow)
             {
-                // [TELEMETRY]: SPAN.EVENT
-                // [NOTE]: Escape Key
                 if (Mouse.current.leftButton.wasPressedThisFrame && cameraController.inputState == InputState.Trackpad &&
                     gameManager.cursorController.isDefaultCursor)
                 {
@@ -86,8 +80,6 @@ public class TrackpadWindowRules : MonoBehaviour
 
                 if (Mathf.Abs(gameManager.trackpadUtilities.panDeltaX) > 1 || Mathf.Abs(gameManager.trackpadUtilities.panDeltaY) > 1)
                 {
-                    // [TELEMETRY]: SPAN.EVENT
-                    // [NOTE]: Escape Key
                     if (Keyboard.current.escapeKey.wasPressedThisFrame)
                     {
                         this.escPressed = true;
@@ -98,8 +90,6 @@ public class TrackpadWindowRules : MonoBehaviour
                         return;
                     }
 
-                    // [TELEMETRY]: SPAN.EVENT
-                    // [NOTE]: Double Tap
                     if (isDoubleTap)
                     {
                         // Move Active Window
@@ -168,8 +158,6 @@ public class TrackpadWindowRules : MonoBehaviour
                 if (Mathf.Abs(gameManager.trackpadUtilities.panDeltaX) < 1 && Mathf.Abs(gameManager.trackpadUtilities.panDeltaY) < 1)
                 {
                     // Escape Taps
-                    // [TELEMETRY]: SPAN.EVENT
-                    // [NOTE]: Escape Key
                     if (this.escPressed || Keyboard.current.escapeKey.wasPressedThisFrame)
                     {
                         if (activeWindow != null)

@@ -78,13 +78,13 @@ public class WebSocketClient : MonoBehaviour
         {
             try
             {
-                // ? Attempt to connect to the WebSocket server
+                // Attempt to connect to the WebSocket server
                 await _client.ConnectAsync(_serverUri, _cts.Token);
                 Debug.Log("WebSocket connected successfully.");
 
-                connected = true; // ? Stop retrying once connected
+                connected = true; // Stop retrying once connected
 
-                // ? Start listening for messages asynchronously (non-blocking)
+                // Start listening for messages asynchronously (non-blocking)
                 _ = Task.Run(async () => await ReceiveMessagesAsync());
             }
             catch (Exception ex)
@@ -106,7 +106,7 @@ public class WebSocketClient : MonoBehaviour
         _isConnecting = false;
     }
 
-    // ? Send messages while keeping the connection open
+    // Send messages while keeping the connection open
     public async Task SendMessageAsync(string message)
     {
         try
@@ -157,7 +157,7 @@ public class WebSocketClient : MonoBehaviour
         }
     }
 
-    // ? Continuously listen for messages while keeping the connection open
+    // Continuously listen for messages while keeping the connection open
     private async Task ReceiveMessagesAsync()
     {
         ArraySegment<byte> buffer = new ArraySegment<byte>(new byte[1024]);
@@ -186,7 +186,7 @@ public class WebSocketClient : MonoBehaviour
                         if (response.Method == "download_progress") {
                             HandleDownloadProgress(response);
                         } else {
-                            // ? Queue execution on Main Thread for Unity operations
+                            // Queue execution on Main Thread for Unity operations
                             await EnqueueAsync(async () =>
                             {
                                 // Use our new tracing utility for HTTP request handling
@@ -287,7 +287,7 @@ public class WebSocketClient : MonoBehaviour
         }
     }
 
-    // ? Handle received JSON-RPC messages
+    // Handle received JSON-RPC messages
     public async Task HandleHttpResponse(JsonRpcWebsocketResponse response, Activity activity)
     {
         try
@@ -333,7 +333,7 @@ public class WebSocketClient : MonoBehaviour
 
             WindowEntity windowEntity = gameManager.activeWindow;
 
-            // ? Execute action on the CORRECT WindowEntity (captured before closing)
+            // Execute action on the CORRECT WindowEntity (captured before closing)
             switch (action.ToUpper())
             {
                 case "INIT":
@@ -465,12 +465,12 @@ public class WebSocketClient : MonoBehaviour
 
                                     try
                                     {
-                                        // ? Attach safe telemetry tags only
+                                        // Attach safe telemetry tags only
                                         activity.SetTag("window.title", title);
                                         activity.SetTag("window.id", id);
                                         activity.SetTag("window.type", type);
 
-                                        // ? Execute Unity Action Safely
+                                        // Execute Unity Action Safely
                                         await gameManager.instantiateWindowController.InstantiateActionWindow(title, new Vector3(instantiatePositionX, instantiatePositionY, windowEntity.transform.position.z), id, url, true, new Vector3(size[0], size[1], size[2]), contentResolution);
                                         activity.SetStatus(ActivityStatusCode.Ok);
                                     }
@@ -508,7 +508,7 @@ public class WebSocketClient : MonoBehaviour
         }
     }
 
-    // ? Close connection only when exiting the application
+    // Close connection only when exiting the application
     public void Disconnect()
     {
         if (_cts != null) {
