@@ -19,7 +19,7 @@ public class CameraController : MonoBehaviour
     /// <summary>
     /// Set to the Webview layer in Awake, so the hover raycast only hits webview colliders.
     /// </summary>
-    private int borderMask = 0;
+    private int webviewMask = 0;
 
     GameManager gameManager;
     public PlayerInputAction inputActions;
@@ -104,7 +104,7 @@ public class CameraController : MonoBehaviour
         // first step.
         targetPosition = transform.position;
 
-        borderMask = LayerMask.GetMask("Webview");
+        webviewMask = LayerMask.GetMask("Webview");
         inputState = InputState.Trackpad;
     }
 
@@ -144,13 +144,13 @@ public class CameraController : MonoBehaviour
             if (!gameManager.mouseWindowRules.isDragging)
             {
                 // Check if we hover anything that is a webview
-                if (Physics.Raycast(ray, out RaycastHit borderHit, Mathf.Infinity, borderMask) && !gameManager.trackpadWindowRules.isDoubleTap && !gameManager.mouseWindowRules.isDoubleClick && gameManager.activeWindow != null)
+                if (Physics.Raycast(ray, out RaycastHit webviewHit, Mathf.Infinity, webviewMask) && !gameManager.trackpadWindowRules.isDoubleTap && !gameManager.mouseWindowRules.isDoubleClick && gameManager.activeWindow != null)
                 {
                     // Check if there is any active window
                     if (gameManager.trackpadWindowRules.activeWindow != null || gameManager.mouseWindowRules.activeWindow != null)
                     {
                         // Check if the webview the mouse is hovering is actually the active window
-                        WebviewController webviewController = borderHit.collider.transform.parent.parent.GetComponent<WebviewController>();
+                        WebviewController webviewController = webviewHit.collider.transform.parent.parent.GetComponent<WebviewController>();
                         // The collider's grandparent must carry a WebviewController. The webview
                         // is activated, and the trackpad plugin stopped so gestures reach the
                         // page, only when the hovered webview is the active window.
@@ -433,7 +433,7 @@ public class CameraController : MonoBehaviour
         {
             if (linecastHit.collider.CompareTag("Ground"))
             {
-                return new Vector3(linecastHit.point.x, linecastHit.point.y, linecastHit.point.z);
+                return linecastHit.point;
             }
             return newPosition;
         }
@@ -477,23 +477,20 @@ public class CameraController : MonoBehaviour
     /// </summary>
     public float GetSensitivityInvertX()
     {
-        SensitivityController sensitvityController = gameManager.homebarController.sensitivityController;
-        var g = ((sensitvityController.invertXYZ.Item1 ? -1 : 1) * ((sensitvityController.sensitivity.Item1 > 50) ? (sensitvityController.sensitivity.Item1 * 0.07f) : ((sensitvityController.sensitivity.Item1) / 25f))) * 1f;
-        return g;
+        SensitivityController sensitivityController = gameManager.homebarController.sensitivityController;
+        return (sensitivityController.invertXYZ.Item1 ? -1 : 1) * ((sensitivityController.sensitivity.Item1 > 50) ? (sensitivityController.sensitivity.Item1 * 0.07f) : (sensitivityController.sensitivity.Item1 / 25f));
     }
 
     public float GetSensitivityInvertY()
     {
-        SensitivityController sensitvityController = gameManager.homebarController.sensitivityController;
-        var g = ((sensitvityController.invertXYZ.Item2 ? -1 : 1) * ((sensitvityController.sensitivity.Item2 > 50) ? (sensitvityController.sensitivity.Item2 * 0.07f) : ((sensitvityController.sensitivity.Item2) / 25f))) * 1f;
-        return g;
+        SensitivityController sensitivityController = gameManager.homebarController.sensitivityController;
+        return (sensitivityController.invertXYZ.Item2 ? -1 : 1) * ((sensitivityController.sensitivity.Item2 > 50) ? (sensitivityController.sensitivity.Item2 * 0.07f) : (sensitivityController.sensitivity.Item2 / 25f));
     }
 
     public float GetSensitivityInvertZ()
     {
-        SensitivityController sensitvityController = gameManager.homebarController.sensitivityController;
-        var g = ((sensitvityController.invertXYZ.Item3 ? -1 : 1) * ((sensitvityController.sensitivity.Item3 > 50) ? (sensitvityController.sensitivity.Item3 * 0.07f) : ((sensitvityController.sensitivity.Item3) / 25f))) * 1f;
-        return g;
+        SensitivityController sensitivityController = gameManager.homebarController.sensitivityController;
+        return (sensitivityController.invertXYZ.Item3 ? -1 : 1) * ((sensitivityController.sensitivity.Item3 > 50) ? (sensitivityController.sensitivity.Item3 * 0.07f) : (sensitivityController.sensitivity.Item3 / 25f));
     }
 
     public void TeleportTo(Vector3 position)

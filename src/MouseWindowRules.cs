@@ -9,7 +9,7 @@ public class MouseWindowRules : MonoBehaviour
 
     private Ray ray;
 
-    private int borderMask;
+    private int headerBorderMask;
     private int webviewBorderMask;
 
     private float lastTapTime = 0f;
@@ -31,8 +31,7 @@ public class MouseWindowRules : MonoBehaviour
     {
         gameManager = GetComponent<GameManager>();
         cameraController = GameObject.FindWithTag("Player").GetComponent<CameraController>();
-        gameManager = GetComponent<GameManager>();
-        borderMask = LayerMask.GetMask("Header");
+        headerBorderMask = LayerMask.GetMask("Header");
         webviewBorderMask = LayerMask.GetMask("Webview");
     }
 
@@ -42,9 +41,9 @@ public class MouseWindowRules : MonoBehaviour
         {
             ray = cameraController.mainCamera.ScreenPointToRay(Input.mousePosition);
 
-            if (UnityEngine.InputSystem.Mouse.current.leftButton.wasPressedThisFrame && gameManager.cursorController.isDefaultCursor)
+            if (Mouse.current.leftButton.wasPressedThisFrame && gameManager.cursorController.isDefaultCursor)
             {
-                if (Physics.Raycast(ray, out RaycastHit hit, Mathf.Infinity, borderMask | webviewBorderMask))
+                if (Physics.Raycast(ray, out RaycastHit hit, Mathf.Infinity, headerBorderMask | webviewBorderMask))
                 {
                     isHeaderHit = hit.collider.tag == "Header";
 
@@ -101,7 +100,7 @@ public class MouseWindowRules : MonoBehaviour
     {
         if (Mouse.current.leftButton.IsPressed() && activeWindow != null && isHeaderHit && !isDoubleClick)
         {
-            if (Physics.Raycast(ray, out RaycastHit raycastHit, Mathf.Infinity, borderMask)
+            if (Physics.Raycast(ray, out RaycastHit raycastHit, Mathf.Infinity, headerBorderMask)
                 && raycastHit.collider.transform.parent.gameObject.GetComponent<WindowEntity>() == activeWindow
                 || raycastHit.collider == null)
             {

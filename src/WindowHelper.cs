@@ -194,8 +194,8 @@ public class WindowResizing : MonoBehaviour
             Vector3 newPos = initialPos;
 
             // Get size of window
-            Bounds windowCollider = windowEntity.GetComponent<Collider>().bounds;
-            Vector3 windowSize = windowCollider.size;
+            Bounds windowBounds = windowEntity.GetComponent<Collider>().bounds;
+            Vector3 windowSize = windowBounds.size;
 
             // Calculate the ratio between the size and the global scale of the game object (in order to get the size of the object without the scale)
             Vector3 ratio = new Vector3(
@@ -205,7 +205,7 @@ public class WindowResizing : MonoBehaviour
                  );
 
             Vector3 dragCurrentPos = WindowHelper.GetMouseWorldOnPlane(windowEntity.transform.position.z, mainCamera);
-            Vector3 dragVector3 = dragCurrentPos - dragStartPosition;
+            Vector3 dragDelta = dragCurrentPos - dragStartPosition;
 
             Vector3 dragVector = Vector3.zero;
 
@@ -216,8 +216,8 @@ public class WindowResizing : MonoBehaviour
             // initial scale), so the drag becomes a fraction of the starting size: 2 units wide at
             // scale 1, mouse 0.5 right on the Right border gives 0.5 / 2 × 1 = 0.25 and newScale.x
             // = 1.25.
-            dragVector.x = dragVector3.x / ratio.x * sideMultipliers.x;
-            dragVector.y = dragVector3.y / ratio.y * sideMultipliers.y;
+            dragVector.x = dragDelta.x / ratio.x * sideMultipliers.x;
+            dragVector.y = dragDelta.y / ratio.y * sideMultipliers.y;
 
             Vector3 minScale = windowEntity.isPortfolio ? minimumScale * 3 : minimumScale;
             Vector3 maxScale = windowEntity.isPortfolio ? maximumScale * 3 : maximumScale;
@@ -291,18 +291,13 @@ public class WindowResizing : MonoBehaviour
         }
 
         // Set the scale of the panel loader object
-        float xScale = (!windowEntity.isPortfolio && !windowEntity.isActionWindow)
-            ? 1f / windowEntity.transform.localScale.x
-            : 1f / windowEntity.transform.localScale.x;
-        float yScale = (!windowEntity.isPortfolio && !windowEntity.isActionWindow)
-                    ? 1f / windowEntity.transform.localScale.y
-                    : 1f / windowEntity.transform.localScale.y;
+        float xScale = 1f / windowEntity.transform.localScale.x;
+        float yScale = 1f / windowEntity.transform.localScale.y;
 
         // With window scale 3 × 1.5, minScale is 0.5 and the loader gets about (0.0167, 0.0333),
         // which the window stretches back to 0.05 on both axes, so the spinner stays square and
         // follows the shorter side.
-        float minScale = Mathf.Min(windowEntity.isPortfolio ? windowEntity.transform.localScale.x / 3f : windowEntity.transform.localScale.x / 3f,
-            windowEntity.isPortfolio ? windowEntity.transform.localScale.y / 3f : windowEntity.transform.localScale.y / 3f);
+        float minScale = Mathf.Min(windowEntity.transform.localScale.x / 3f, windowEntity.transform.localScale.y / 3f);
 
         // Set the scale of the panel loader object
         windowEntity.webviewController.panelLoader.transform.GetChild(0).transform.localScale = new Vector3(
@@ -345,16 +340,16 @@ public class WindowResizing : MonoBehaviour
     public void SetBorderTopPosition(WindowEntity windowEntity)
     {
         // Set the position of the top border to the header object
-        foreach (GameObject tempBorder in windowEntity.borders)
+        foreach (GameObject border in windowEntity.borders)
         {
             // Top borders go to the Y of the header's last child, so that child must stay last in
             // the hierarchy.
-            if (tempBorder.name == "Top" || tempBorder.name == "TopLeft" || tempBorder.name == "TopRight")
+            if (border.name == "Top" || border.name == "TopLeft" || border.name == "TopRight")
             {
-                tempBorder.transform.position = new Vector3(
-                    tempBorder.transform.position.x,
+                border.transform.position = new Vector3(
+                    border.transform.position.x,
                     windowEntity.headerEntity.transform.GetChild(windowEntity.headerEntity.transform.childCount - 1).position.y,
-                    tempBorder.transform.position.z
+                    border.transform.position.z
                 );
             }
         }
