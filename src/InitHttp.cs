@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Text.Json;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -209,9 +208,9 @@ public class InitHttp : MonoBehaviour
                     {
                         totalApps++;
 
-                        if (appItem.TryGetProperty("app_config", out JsonElement appItem_services))
+                        if (appItem.TryGetProperty("app_config", out JsonElement appItem_config))
                         {
-                            if (appItem_services.TryGetProperty("container", out JsonElement appItem_container))
+                            if (appItem_config.TryGetProperty("container", out JsonElement appItem_container))
                             {
                                 string appId = appItem.GetProperty("id").GetString();
                                 string appName = appItem.GetProperty("name").GetString();
@@ -358,9 +357,9 @@ public class InitHttp : MonoBehaviour
                     {
                         totalApps++;
 
-                        if (appItem.TryGetProperty("app_config", out JsonElement appItem_services))
+                        if (appItem.TryGetProperty("app_config", out JsonElement appItem_config))
                         {
-                            if (appItem_services.TryGetProperty("container", out JsonElement appItem_container))
+                            if (appItem_config.TryGetProperty("container", out JsonElement appItem_container))
                             {
                                 string appId = appItem.GetProperty("id").GetString();
                                 string appName = appItem.GetProperty("name").GetString();
@@ -510,9 +509,7 @@ public class InitHttp : MonoBehaviour
             try
             {
                 workspaces = Workspace.GetWorkspaces(jsonRpcResponse.Result.Data);
-                List<Workspace> sortedWorkspaces = workspaces.OrderBy(w => Guid.Parse(w.Id)).ToList();
-
-                workspaces = sortedWorkspaces;
+                workspaces = workspaces.OrderBy(w => Guid.Parse(w.Id)).ToList();
             }
             catch (Exception ex)
             {
@@ -606,24 +603,24 @@ public class InitHttp : MonoBehaviour
                     {
                         totalApps++;
 
-                        if (appItem.TryGetProperty("app_config", out JsonElement appItem_services))
+                        if (appItem.TryGetProperty("app_config", out JsonElement appItem_config))
                         {
-                            if (appItem_services.TryGetProperty("container", out JsonElement appItem_container))
+                            if (appItem_config.TryGetProperty("container", out JsonElement appItem_container))
                             {
                                 // Extract app properties
                                 string appName = appItem.GetProperty("name").GetString();
                                 string appId = appItem.GetProperty("id").GetString();
-                                string appTitle = appItem_services.GetProperty("title").GetString();
-                                string appType = appItem_services.GetProperty("type").GetString();
+                                string appTitle = appItem_config.GetProperty("title").GetString();
+                                string appType = appItem_config.GetProperty("type").GetString();
                                 string appUrl = "";
                                 bool appContainer = appItem_container.GetBoolean();
 
-                                if (appItem_services.TryGetProperty("url", out JsonElement appItem_url))
+                                if (appItem_config.TryGetProperty("url", out JsonElement appItem_url))
                                 {
                                     appUrl = appItem_url.GetString();
                                 }
 
-                                bool appVisible = appItem_services.GetProperty("visible").GetBoolean();
+                                bool appVisible = appItem_config.GetProperty("visible").GetBoolean();
                                 string appIcon = appItem.GetProperty("icon").GetString();
 
                                 if (appContainer)

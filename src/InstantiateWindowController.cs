@@ -21,7 +21,7 @@ public class InstantiateWindowController : MonoBehaviour
 
     #endregion
     #region Test
-    private Vector3 lastInsntiatedPosition = new Vector3(0, 2000, 0);
+    private Vector3 lastInstantiatedPosition = new Vector3(0, 2000, 0);
     #endregion
     #region Lifecycle
     private void Awake()
@@ -43,7 +43,7 @@ public class InstantiateWindowController : MonoBehaviour
     }
 
     /// <summary>
-    /// Usefull for bookmarking, etc. Everything we know will dynamically appear
+    /// Useful for bookmarking, etc. Everything we know will dynamically appear
     /// </summary>
     /// <param name="id"></param>
     /// <param name="title"></param>
@@ -61,9 +61,9 @@ public class InstantiateWindowController : MonoBehaviour
 
         int tabletIndex = isTutorialWindow ? 2 : 1;
         Vector3 defaultPosition = mainCamera.transform.position + mainCamera.transform.forward * (zOffeset * 3);
-        Vector3 insantiatedPosition = position != null ? (Vector3)position : defaultPosition;
+        Vector3 instantiatedPosition = position ?? defaultPosition;
 
-        GameObject instance = Instantiate(windows[tabletIndex], insantiatedPosition, Quaternion.identity);
+        GameObject instance = Instantiate(windows[tabletIndex], instantiatedPosition, Quaternion.identity);
         instance.transform.SetParent(mainWorkspace.transform, true);
 
         WindowEntity storedWindowEntity = instance.GetComponent<WindowEntity>();
@@ -149,7 +149,7 @@ public class InstantiateWindowController : MonoBehaviour
         }
 
         // Sometimes the site will load with a magnified resolution.
-        contentResolution = contentResolution != null ? contentResolution : new[] { 1920, 1080 };
+        contentResolution ??= new[] { 1920, 1080 };
         windowEntity.webviewController.contentResolution = contentResolution;
 
         Vector2Int resolution = new(Mathf.Clamp(contentResolution[0], 1280, 3840), Mathf.Clamp(contentResolution[1], 720, 3240));

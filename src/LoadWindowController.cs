@@ -16,7 +16,7 @@ public class LoadWindowController : MonoBehaviour
 
     HttpRequestNode httpRequestNode;
 
-    private static int spf = 17;
+    private static int millisecondsPerFrame = 17;
 
     private float _progress = 0;
     public void Start()
@@ -60,7 +60,7 @@ public class LoadWindowController : MonoBehaviour
                                     var windowSize = windowProps.GetProperty("size");
                                     var windowName = windowProps.GetProperty("name").GetString();
                                     var windowUrl = windowProps.GetProperty("url").GetString();
-                                    var WorkspaceId = windowProps.GetProperty("workspaceid").GetString();
+                                    var workspaceId = windowProps.GetProperty("workspaceid").GetString();
 
                                     listOfWindowTitles.Add(windowName);
                                     Vector3 position = new Vector3(windowPosition[0].GetSingle(), windowPosition[1].GetSingle(), windowPosition[2].GetSingle());
@@ -74,22 +74,22 @@ public class LoadWindowController : MonoBehaviour
                                         if (windowProps.TryGetProperty("windows", out var portalWindowsProps))
                                         {
 
-                                            foreach (var windows in portalWindowsProps.EnumerateArray())
+                                            foreach (var portalWindow in portalWindowsProps.EnumerateArray())
                                             {
 
-                                                var innerWindowProps = windows.GetProperty("props");
+                                                var innerWindowProps = portalWindow.GetProperty("props");
 
-                                                var innerwindowName = innerWindowProps.GetProperty("name").GetString();
-                                                var innerwindowAppId = innerWindowProps.GetProperty("appid").GetString();
-                                                var innerwindowPosition = innerWindowProps.GetProperty("position");
-                                                var innerwindowSize = innerWindowProps.GetProperty("size");
-                                                var innerwindowUrl = innerWindowProps.GetProperty("url").GetString();
-                                                var innerPosition = new Vector3(innerwindowPosition[0].GetSingle(), innerwindowPosition[1].GetSingle(), innerwindowPosition[2].GetSingle());
-                                                var innerScale = new Vector3(innerwindowSize[0].GetSingle(), innerwindowSize[1].GetSingle(), innerwindowSize[2].GetSingle());
-                                                listOfWindowTitles.Add(innerwindowName);
+                                                var innerWindowName = innerWindowProps.GetProperty("name").GetString();
+                                                var innerWindowAppId = innerWindowProps.GetProperty("appid").GetString();
+                                                var innerWindowPosition = innerWindowProps.GetProperty("position");
+                                                var innerWindowSize = innerWindowProps.GetProperty("size");
+                                                var innerWindowUrl = innerWindowProps.GetProperty("url").GetString();
+                                                var innerPosition = new Vector3(innerWindowPosition[0].GetSingle(), innerWindowPosition[1].GetSingle(), innerWindowPosition[2].GetSingle());
+                                                var innerScale = new Vector3(innerWindowSize[0].GetSingle(), innerWindowSize[1].GetSingle(), innerWindowSize[2].GetSingle());
+                                                listOfWindowTitles.Add(innerWindowName);
                                                 offsetTimer = offsetTimer + 2.5f;
 
-                                                persistencyManager.gameManager.instantiateWindowController.InstantiateApp("", "", innerwindowName, innerwindowUrl, innerPosition, innerScale, null, true, true, false);
+                                                persistencyManager.gameManager.instantiateWindowController.InstantiateApp("", "", innerWindowName, innerWindowUrl, innerPosition, innerScale, null, true, true, false);
                                             }
 
                                         }
@@ -172,7 +172,7 @@ public class LoadWindowController : MonoBehaviour
             persistencyManager.gameManager.splashScreenController.UpdateLoadingText("Initializing " + (windowTitles != null && windowTitles.Count > 0 ? windowTitles[0] : "") + " " + category);
             persistencyManager.gameManager.splashScreenController.UpdateProgress(Mathf.Clamp(_progress, 0, 100));
 
-            await Task.Delay(spf);
+            await Task.Delay(millisecondsPerFrame);
         }
 
         // Ensure the progress is always set to 100% at the end

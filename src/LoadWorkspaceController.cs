@@ -42,19 +42,19 @@ public class LoadWorkspaceController : MonoBehaviour
                };
             }
 
-            WindowEntity windowProps;
+            WindowEntity tutorialWindow;
 
             if (persistencyManager.gameManager.instantiateWindowController.loadedTutorialWindow != null)
             {
-                windowProps = persistencyManager.gameManager.instantiateWindowController.loadedTutorialWindow;
+                tutorialWindow = persistencyManager.gameManager.instantiateWindowController.loadedTutorialWindow;
 
             }
             else
             {
-                windowProps = persistencyManager.gameManager.instantiateWindowController.tutorialWindow;
+                tutorialWindow = persistencyManager.gameManager.instantiateWindowController.tutorialWindow;
             }
 
-            var props = persistencyManager.saveWindowController.UpdateProps(windowProps, workspace, initHttp.workspaces[0].Id);
+            var props = persistencyManager.saveWindowController.UpdateProps(tutorialWindow, workspace, initHttp.workspaces[0].Id);
 
             UpdateWorkspacePayload updateWorkspacePayload = new UpdateWorkspacePayload()
             {
@@ -88,15 +88,15 @@ public class LoadWorkspaceController : MonoBehaviour
             if (workspace.Settings != null)
             {
 
-                JsonElement windowsSetting = (JsonElement)workspace.Settings;
+                JsonElement workspaceSettings = (JsonElement)workspace.Settings;
 
-                if (windowsSetting.ValueKind == JsonValueKind.Array)
+                if (workspaceSettings.ValueKind == JsonValueKind.Array)
                 {
                     var sensitivityController = persistencyManager.gameManager.homebarController.sensitivityController;
-                    foreach (var windowApp in windowsSetting.EnumerateArray())
+                    foreach (var setting in workspaceSettings.EnumerateArray())
                     {
-                        var invertXYZ = windowApp.GetProperty("invert_xyz");
-                        var sensitivity = windowApp.GetProperty("sensitivity");
+                        var invertXYZ = setting.GetProperty("invert_xyz");
+                        var sensitivity = setting.GetProperty("sensitivity");
 
                         var invertXYZValue = new Tuple<bool, bool, bool>(invertXYZ[0].GetBoolean(), invertXYZ[1].GetBoolean(), invertXYZ[2].GetBoolean());
                         var sensitivityValue = new Tuple<float, float, float>(sensitivity[0].GetSingle(), sensitivity[1].GetSingle(), sensitivity[2].GetSingle());

@@ -103,11 +103,11 @@ public class Workspace
 	[JsonPropertyName("windows")]
 	public JsonElement? Windows { get; set; }
 
-	public static List<Workspace> GetWorkspaces(JsonElement Data)
+	public static List<Workspace> GetWorkspaces(JsonElement data)
 	{
 		try
 		{
-			if (Data.ValueKind == JsonValueKind.Object && Data.TryGetProperty("workspaces", out JsonElement workspaces))
+			if (data.ValueKind == JsonValueKind.Object && data.TryGetProperty("workspaces", out JsonElement workspaces))
 			{
 				if (workspaces.ValueKind == JsonValueKind.Array)
 				{
