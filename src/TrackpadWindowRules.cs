@@ -413,7 +413,7 @@ public class TrackpadWindowRules : MonoBehaviour
     {
         if (activeWindow != null && !isDoubleTap && activeWindow.transform.parent.CompareTag("Player"))
         {
-            var rayOrigin = new Vector3(activeWindow.transform.position.x, activeWindow.transform.position.y, activeWindow.transform.position.z);
+            var rayOrigin = activeWindow.transform.position;
 
             Debug.DrawRay(rayOrigin, -activeWindow.transform.forward * 100, Color.red);
 
